@@ -86,32 +86,30 @@ namespace Satellite.Tests
             {
                 string channel = c < 4 ? "IR" + (c + 1) : "VIS";
                 float[] cal = new float[c < 4 ? 1024 : 64];
-                short[] ir = new short[SIDE * SIDE];
-                sbyte[] vis = new sbyte[SIDE * SIDE];
+                short[] index = new short[SIDE * SIDE];
                 for (int i = 0; i < cal.Length; i++)
                 {
                     cal[i] = Cal(c, i);
                 }
-                for (int i = 0; i < ir.Length; i++)
+                for (int i = 0; i < index.Length; i++)
                 {
-                    ir[i] = (short)Index(c, i % SIDE, i / SIDE);
-                    vis[i] = (sbyte)ir[i];
+                    index[i] = (short)Index(c, i % SIDE, i / SIDE);
                 }
-                // Indices at and just past the ends of the tables.
-                ir[20 * SIDE + 20] = 1024;
-                ir[23 * SIDE + 23] = 1023;
-                vis[21 * SIDE + 21] = 64;
-                vis[22 * SIDE + 22] = -5;
-                vis[24 * SIDE + 24] = 63;
+                // Indices at and just past the ends of the tables: IR 1023 and 1024, VIS 63, 64 and -5.
+                index[20 * SIDE + 20] = 1024;
+                index[21 * SIDE + 21] = 64;
+                index[22 * SIDE + 22] = -5;
+                index[23 * SIDE + 23] = 1023;
+                index[24 * SIDE + 24] = 63;
                 ulong[] grid = { SIDE, SIDE };
                 Write(file, "CALChannel" + channel, Native("FLOAT"), cal, new[] { (ulong)cal.Length }, skip);
                 if (c < 4)
                 {
-                    Write(file, "NOMChannel" + channel, Native("INT16"), ir, grid, skip);
+                    Write(file, "NOMChannel" + channel, Native("INT16"), index, grid, skip);
                 }
                 else
                 {
-                    Write(file, "NOMChannel" + channel, Native("INT8"), vis, grid, skip);
+                    Write(file, "NOMChannel" + channel, Native("INT8"), Array.ConvertAll(index, i => (sbyte)i), grid, skip);
                 }
             }
             H5Fclose(file);
