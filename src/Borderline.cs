@@ -382,7 +382,7 @@ namespace Satellite
                 if (m_inResizing)
                 {
                     // Yellow marks an active drag and blue marks hover. A new Pen is created on
-                    // every draw and is never disposed.
+                    // every draw and is disposed after it.
                     p = new Pen(Color.Yellow, 5.0f);
                 }
                 else
@@ -393,6 +393,7 @@ namespace Satellite
                 pDC.DrawPath(p, pathS, LineType.Real);
                 pDC.DrawPath(p, pathW, LineType.Real);
                 pDC.DrawPath(p, pathE, LineType.Real);
+                p.Dispose();
             }
         }
 

@@ -191,18 +191,21 @@ namespace Satellite
         /// <returns>bool</returns>
         public bool H5ReadNOMFileInfo(string fileName)
         {
+            H5FileId fileID = null;
+            H5DataSetId fileInfoID = null;
+            H5DataTypeId fileInfoDatatypeID = null;
             try
             {
-                // The file handle is closed only on the success path. If open, readScalar or close
-                // throws, the catch returns false and the handles opened so far are left open.
+                // The handles opened so far are closed in the finally block, also when a step
+                // throws and the catch returns false.
                 HDF5_FILEINFO fileInfo = new HDF5_FILEINFO();
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId fileInfoID = H5D.open(fileID, "NomFileInfo");
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                fileInfoID = H5D.open(fileID, "NomFileInfo");
                 // The compound type is 14 bytes: a 4-byte float at offset 0, followed by five
                 // 2-byte UInt16 fields at offsets 4 to 12. These offsets have to match the field
                 // order of HDF5_FILEINFO, because readScalar fills that struct by member name
                 // through this layout.
-                H5DataTypeId fileInfoDatatypeID = H5T.create(H5T.CreateClass.COMPOUND, 14);
+                fileInfoDatatypeID = H5T.create(H5T.CreateClass.COMPOUND, 14);
                 H5T.insert(fileInfoDatatypeID, "NOMCenterLon", 0, H5T.H5Type.NATIVE_FLOAT);
                 H5T.insert(fileInfoDatatypeID, "StartYear", 4, H5T.H5Type.NATIVE_UINT16);
                 H5T.insert(fileInfoDatatypeID, "StartMonth", 6, H5T.H5Type.NATIVE_UINT16);
@@ -210,8 +213,6 @@ namespace Satellite
                 H5T.insert(fileInfoDatatypeID, "StartHour", 10, H5T.H5Type.NATIVE_UINT16);
                 H5T.insert(fileInfoDatatypeID, "StartMinute", 12, H5T.H5Type.NATIVE_UINT16);
                 H5D.readScalar(fileInfoID, fileInfoDatatypeID, ref fileInfo);
-                H5D.close(fileInfoID);
-                H5F.close(fileID);
 
                 m_nomInfo.nadirLon = fileInfo.nadirLon;
                 // Seconds are always 0, since the file stores only the time down to the minute. An
@@ -222,6 +223,21 @@ namespace Satellite
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (fileInfoDatatypeID != null)
+                {
+                    H5T.close(fileInfoDatatypeID);
+                }
+                if (fileInfoID != null)
+                {
+                    H5D.close(fileInfoID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;
@@ -235,15 +251,18 @@ namespace Satellite
         /// <returns>bool是否为标称数据格式文件</returns>
         public static bool TestNOMFormat(string fileName)
         {
+            H5FileId fileID = null;
+            H5DataSetId fileInfoID = null;
+            H5DataTypeId fileInfoDatatypeID = null;
             try
             {
                 // This repeats the header read of H5ReadNOMFileInfo but discards the values. A
                 // file counts as nominal data only if it opens and has a readable NomFileInfo
                 // dataset with this compound layout.
                 HDF5_FILEINFO fileInfo = new HDF5_FILEINFO();
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId fileInfoID = H5D.open(fileID, "NomFileInfo");
-                H5DataTypeId fileInfoDatatypeID = H5T.create(H5T.CreateClass.COMPOUND, 14);
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                fileInfoID = H5D.open(fileID, "NomFileInfo");
+                fileInfoDatatypeID = H5T.create(H5T.CreateClass.COMPOUND, 14);
                 H5T.insert(fileInfoDatatypeID, "NOMCenterLon", 0, H5T.H5Type.NATIVE_FLOAT);
                 H5T.insert(fileInfoDatatypeID, "StartYear", 4, H5T.H5Type.NATIVE_UINT16);
                 H5T.insert(fileInfoDatatypeID, "StartMonth", 6, H5T.H5Type.NATIVE_UINT16);
@@ -251,12 +270,25 @@ namespace Satellite
                 H5T.insert(fileInfoDatatypeID, "StartHour", 10, H5T.H5Type.NATIVE_UINT16);
                 H5T.insert(fileInfoDatatypeID, "StartMinute", 12, H5T.H5Type.NATIVE_UINT16);
                 H5D.readScalar(fileInfoID, fileInfoDatatypeID, ref fileInfo);
-                H5D.close(fileInfoID);
-                H5F.close(fileID);
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (fileInfoDatatypeID != null)
+                {
+                    H5T.close(fileInfoDatatypeID);
+                }
+                if (fileInfoID != null)
+                {
+                    H5D.close(fileInfoID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;
@@ -350,19 +382,30 @@ namespace Satellite
         /// <returns>bool</returns>
         public bool H5ReadArray(string fileName, string datasetName, ref double[] data)
         {
+            H5FileId fileID = null;
+            H5DataSetId dataID = null;
             try
             {
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId dataID = H5D.open(fileID, datasetName);
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                dataID = H5D.open(fileID, datasetName);
                 // H5D.read writes into the array the caller supplies; the ref parameter is never
                 // reassigned. The array must already be large enough for the whole dataset.
                 H5D.read(dataID, new H5DataTypeId(H5T.H5Type.NATIVE_DOUBLE), new H5Array<double>(data));
-                H5D.close(dataID);
-                H5F.close(fileID);
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (dataID != null)
+                {
+                    H5D.close(dataID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;
@@ -378,17 +421,28 @@ namespace Satellite
         /// <returns>bool</returns>
         public bool H5ReadArray(string fileName, string datasetName, ref float[] data)
         {
+            H5FileId fileID = null;
+            H5DataSetId dataID = null;
             try
             {
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId dataID = H5D.open(fileID, datasetName);
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                dataID = H5D.open(fileID, datasetName);
                 H5D.read(dataID, new H5DataTypeId(H5T.H5Type.NATIVE_FLOAT), new H5Array<float>(data));
-                H5D.close(dataID);
-                H5F.close(fileID);
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (dataID != null)
+                {
+                    H5D.close(dataID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;
@@ -404,17 +458,28 @@ namespace Satellite
         /// <returns>bool</returns>
         public bool H5ReadArray(string fileName, string datasetName, ref short[] data)
         {
+            H5FileId fileID = null;
+            H5DataSetId dataID = null;
             try
             {
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId dataID = H5D.open(fileID, datasetName);
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                dataID = H5D.open(fileID, datasetName);
                 H5D.read(dataID, new H5DataTypeId(H5T.H5Type.NATIVE_INT16), new H5Array<short>(data));
-                H5D.close(dataID);
-                H5F.close(fileID);
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (dataID != null)
+                {
+                    H5D.close(dataID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;
@@ -430,17 +495,28 @@ namespace Satellite
         /// <returns>bool</returns>
         public bool H5ReadArray(string fileName, string datasetName, ref sbyte[] data)
         {
+            H5FileId fileID = null;
+            H5DataSetId dataID = null;
             try
             {
-                H5FileId fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
-                H5DataSetId dataID = H5D.open(fileID, datasetName);
+                fileID = H5F.open(fileName, H5F.OpenMode.ACC_RDONLY);
+                dataID = H5D.open(fileID, datasetName);
                 H5D.read(dataID, new H5DataTypeId(H5T.H5Type.NATIVE_INT8), new H5Array<sbyte>(data));
-                H5D.close(dataID);
-                H5F.close(fileID);
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (dataID != null)
+                {
+                    H5D.close(dataID);
+                }
+                if (fileID != null)
+                {
+                    H5F.close(fileID);
+                }
             }
 
             return true;

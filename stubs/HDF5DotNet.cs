@@ -248,6 +248,15 @@ namespace HDF5DotNet
             long member = new H5DataTypeId(memberType)._id;
             H5Native.Check(H5Native.H5Tinsert(typeId._id, name, (IntPtr)offset, member), "H5Tinsert");
         }
+
+        /// <summary>
+        /// 关闭类型
+        /// </summary>
+        /// <param name="typeId">类型标识</param>
+        public static void close(H5DataTypeId typeId)
+        {
+            H5Native.Check(H5Native.H5Tclose(typeId._id), "H5Tclose");
+        }
     }
 
     /// <summary>
@@ -320,5 +329,7 @@ namespace HDF5DotNet
         internal static extern int H5Tinsert(long type, string name, IntPtr offset, long member);
         [DllImport(LIB)]
         internal static extern IntPtr H5Tget_size(long type);
+        [DllImport(LIB)]
+        internal static extern int H5Tclose(long type);
     }
 }

@@ -49,14 +49,16 @@ namespace Satellite.Tests
         }
 
         [Fact]
-        public void TestNOMFormat_NeedsAnHdf5FileWithNomFileInfo()
+        public void TestNOMFormat_NeedsAnHdf5FileWithNomFileInfoAndClosesIt()
         {
             string text = Path.Combine(_files.m_dir, "plain.txt");
             File.WriteAllText(text, "not an HDF5 file");
+            long open = NomFiles.OpenObjects();
 
             Assert.True(NOMDataset.TestNOMFormat(_files.m_fullFile));
             Assert.False(NOMDataset.TestNOMFormat(text));
             Assert.False(NOMDataset.TestNOMFormat(_files.WriteDoubles(new double[] { 1.0 })));
+            Assert.Equal(open, NomFiles.OpenObjects());
         }
 
         [Fact]

@@ -128,6 +128,14 @@ namespace Satellite.Tests
             return path;
         }
 
+        /// <summary>
+        /// libhdf5中所有文件打开着的对象数
+        /// </summary>
+        public static long OpenObjects()
+        {
+            return (long)H5Fget_obj_count(0x1F, 0x1F);
+        }
+
         // Writes one dataset of the given dimensions (none: scalar), unless its name is skip.
         static void Write<T>(long file, string name, long type, T[] data, ulong[] dims, string skip = null)
         {
@@ -179,5 +187,7 @@ namespace Satellite.Tests
         static extern int H5Dwrite(long dataSet, long memType, long memSpace, long fileSpace, long transferList, IntPtr buffer);
         [DllImport(LIB)]
         static extern int H5Dclose(long dataSet);
+        [DllImport(LIB)]
+        static extern IntPtr H5Fget_obj_count(long file, uint types);
     }
 }
