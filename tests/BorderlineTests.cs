@@ -8,7 +8,7 @@ using Xunit;
 namespace Satellite.Tests
 {
     /// <summary>
-    /// Borderline的绘制、悬停和拖动（J7-J9）
+    /// Borderline的绘制、悬停和拖动
     /// </summary>
     public class BorderlineTests
     {

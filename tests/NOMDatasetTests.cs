@@ -5,7 +5,7 @@ using Xunit;
 namespace Satellite.Tests
 {
     /// <summary>
-    /// NOMDataset的读取、命名、取值和插值（J1-J6）
+    /// NOMDataset的读取、命名、取值和插值
     /// </summary>
     public class NOMDatasetTests : IClassFixture<NomFiles>
     {
