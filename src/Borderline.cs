@@ -407,7 +407,7 @@ namespace Satellite
                 _lstLon.Clear();
                 _lstLat.Clear();
 
-                float lonMin, lonMax, lat, lon, x, y;
+                float lonMin, lonMax, lat, lon;
 
                 // 获取边界线的经线点集
                 lonMin = (float)Math.Ceiling(m_currentLonW);
