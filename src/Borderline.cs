@@ -407,35 +407,35 @@ namespace Satellite
                 _lstLon.Clear();
                 _lstLat.Clear();
 
-                float lonMin, lonMax, lat, lon;
+                float degreeMin, degreeMax, lat, lon;
 
                 // 获取边界线的经线点集
-                lonMin = (float)Math.Ceiling(m_currentLonW);
+                degreeMin = (float)Math.Ceiling(m_currentLonW);
                 // The edge is sampled at every whole degree between the two ends, plus the ends
                 // themselves, so that curved projections draw a smooth line. For example, W = 80.3
                 // and E = 83.7 gives 80.3, 81, 82, 83, 83.7. When no whole degree lies inside,
                 // such as 80.2 to 80.8, only the two ends are used.
-                lonMax = (float)Math.Floor(m_currentLonE);
-                if (lonMin > lonMax)
+                degreeMax = (float)Math.Floor(m_currentLonE);
+                if (degreeMin > degreeMax)
                 {
                     _lstLon.Add(m_currentLonW);
                     _lstLon.Add(m_currentLonE);
                 }
                 else
                 {
-                    if (m_currentLonW < lonMin)
+                    if (m_currentLonW < degreeMin)
                     {
                         _lstLon.Add(m_currentLonW);
                     }
 
-                    // The + 0.5 makes the whole-number float loop include lonMax despite float
+                    // The + 0.5 makes the whole-number float loop include degreeMax despite float
                     // comparison.
-                    for (lon = lonMin; lon < lonMax + 0.5; lon++)
+                    for (lon = degreeMin; lon < degreeMax + 0.5; lon++)
                     {
                         _lstLon.Add(lon);
                     }
 
-                    if (lonMax < m_currentLonE)
+                    if (degreeMax < m_currentLonE)
                     {
                         _lstLon.Add(m_currentLonE);
                     }
@@ -453,28 +453,27 @@ namespace Satellite
                     _borderlineGeoWidth);
 
                 // 获取边界线的纬线点集
-                lonMin = (float)Math.Ceiling(m_currentLatS);
-                // This reuses the lonMin and lonMax variables for latitude, with the same
-                // whole-degree sampling as for longitude.
-                lonMax = (float)Math.Floor(m_currentLatN);
-                if (lonMin > lonMax)
+                degreeMin = (float)Math.Ceiling(m_currentLatS);
+                // Latitude uses the same whole-degree sampling as longitude.
+                degreeMax = (float)Math.Floor(m_currentLatN);
+                if (degreeMin > degreeMax)
                 {
                     _lstLat.Add(m_currentLatS);
                     _lstLat.Add(m_currentLatN);
                 }
                 else
                 {
-                    if (m_currentLatS < lonMin)
+                    if (m_currentLatS < degreeMin)
                     {
                         _lstLat.Add(m_currentLatS);
                     }
 
-                    for (lat = lonMin; lat < lonMax + 0.5; lat++)
+                    for (lat = degreeMin; lat < degreeMax + 0.5; lat++)
                     {
                         _lstLat.Add(lat);
                     }
 
-                    if (lonMax < m_currentLatN)
+                    if (degreeMax < m_currentLatN)
                     {
                         _lstLat.Add(m_currentLatN);
                     }
